@@ -64,6 +64,8 @@ namespace Jalterex.MapControl.MapControlWpf {
 
         private void PolygonButton_UnChecked(object sender, RoutedEventArgs e) {
             Cursor = Cursors.Arrow;
+            TransformButton.Visibility = Visibility.Visible;
+            EditButton.Visibility = Visibility.Visible;
             _drawingMode = false;
             MapControl.EnableScrolling = true;
             MapControl.SelectionMode = ElementSelectionMode.Single;
