@@ -41,7 +41,7 @@ namespace Jalterex.MapControl.MapControlWpf {
             TransformButton.Checked += TransformButton_Checked;
             EllipseButton.Unchecked += EllipseButton_Unchecked;
             RectangleButton.Unchecked += RectangleButton_Unchecked;
-            PolygonButton.Unchecked += PolygonButton_UnChecked;
+            PolygonButton.Unchecked += PolygonButton_Unchecked;
             EditButton.Unchecked += EditButton_Unchecked;
             TransformButton.Unchecked += TransformButton_Unchecked;
             MapControl.MouseDown += MapControl_MouseDown;
@@ -62,7 +62,7 @@ namespace Jalterex.MapControl.MapControlWpf {
             Editor.ResetModeCommand.Execute(null);
         }
 
-        private void PolygonButton_UnChecked(object sender, RoutedEventArgs e) {
+        private void PolygonButton_Unchecked(object sender, RoutedEventArgs e) {
             Cursor = Cursors.Arrow;
             TransformButton.Visibility = Visibility.Visible;
             EditButton.Visibility = Visibility.Visible;
@@ -86,12 +86,12 @@ namespace Jalterex.MapControl.MapControlWpf {
             var attribute = mapShape.Attributes.FirstOrDefault(x => String.Equals(x.Name, "Id", StringComparison.OrdinalIgnoreCase));
             if (attribute == null) return;
 
-            if (!int.TryParse(attribute.Value.ToString(), out var mapControlWpfid)) return;
-            var result = MapGeometryShapes.FirstOrDefault(x => x.Id == mapControlWpfid);
+            if (!int.TryParse(attribute.Value.ToString(), out var id)) return;
+            var result = MapGeometryShapes.FirstOrDefault(x => x.Id == id);
             if (result == null || result.IsSelected) return;
 
             MapGeometryShapes
-                .Where(c => c.Id != mapControlWpfid).ForEach(x => {
+                .Where(c => c.Id != id).ForEach(x => {
                     x.IsSelected = false;
                 });
             result.IsSelected = true;
@@ -188,7 +188,7 @@ namespace Jalterex.MapControl.MapControlWpf {
             Editor.SetTransformModeCommand.Execute(Editor.ActiveItems.FirstOrDefault());
         }
 
-        private static object OnCoerceMapGeometryShapesChanged(DependencyObject d, object basevalue) {
+        private static object OnCoerceMapGeometryShapes(DependencyObject d, object basevalue) {
             if (!(d is MapControlWpf)) {
                 return basevalue;
             }
@@ -199,8 +199,8 @@ namespace Jalterex.MapControl.MapControlWpf {
             }
 
             var newCollection = new ObservableCollection<MapGeometryItem>();
-            foreach (var coll in oldCollection) {
-                newCollection.Add(coll);
+            foreach (var item in oldCollection) {
+                newCollection.Add(item);
             }
 
             return newCollection;
@@ -208,7 +208,7 @@ namespace Jalterex.MapControl.MapControlWpf {
 
         public static readonly DependencyProperty MapGeometryShapesProperty =
             DependencyProperty.Register("MapGeometryShapes", typeof(ObservableCollection<MapGeometryItem>), typeof(MapControlWpf),
-                new FrameworkPropertyMetadata(null, OnMapGeometryShapesChanged, OnCoerceMapGeometryShapesChanged)
+                new FrameworkPropertyMetadata(null, OnMapGeometryShapesChanged, OnCoerceMapGeometryShapes)
                 {
                     BindsTwoWayByDefault = true,
                     DefaultUpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
@@ -220,7 +220,7 @@ namespace Jalterex.MapControl.MapControlWpf {
             if (newValue == null) return;
             foreach (var mapGeometryItem in newValue) {
                 {
-                    mapControl.MapGeometryItem_PropertyChanged(mapGeometryItem);
+                    mapControl.ShowMapGeometryItem(mapGeometryItem);
                 }
             }
         }
@@ -230,7 +230,7 @@ namespace Jalterex.MapControl.MapControlWpf {
             set => SetValue(MapGeometryShapesProperty, value);
         }
 
-        private void MapGeometryItem_PropertyChanged(MapGeometryItem mapGeometryItem) {
+        private void ShowMapGeometryItem(MapGeometryItem mapGeometryItem) {
             if (mapGeometryItem.MapShape != null) {
                 if (mapGeometryItem.MapShape.Attributes.FirstOrDefault(x => String.Equals(x.Name, "Id", StringComparison.OrdinalIgnoreCase)) == null) return; ;
                 var shape = VisibleItems.FirstOrDefault(x => x.Attributes.Where(a => String.Equals(a.Name, "Id", StringComparison.OrdinalIgnoreCase)).Any(a => String.Equals(a.Value.ToString(), mapGeometryItem.Id.ToString(CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)));
