@@ -81,8 +81,7 @@ namespace Jalterex.MapControl.MapControlWpf {
 
         private void MapControl_SelectionChanged(object sender, MapItemSelectionChangedEventArgs e) {
             if (_drawingMode) return;
-            if ((e.Selection.FirstOrDefault() as MapShape) == null) return;
-            var mapShape = (MapShape)(e.Selection?.FirstOrDefault());
+            if (!(e.Selection.FirstOrDefault() is MapShape mapShape)) return;
             var attribute = mapShape.Attributes.FirstOrDefault(x => String.Equals(x.Name, "Id", StringComparison.OrdinalIgnoreCase));
             if (attribute == null) return;
 
@@ -219,9 +218,7 @@ namespace Jalterex.MapControl.MapControlWpf {
             var newValue = e.NewValue as ObservableCollection<MapGeometryItem>;
             if (newValue == null) return;
             foreach (var mapGeometryItem in newValue) {
-                {
-                    mapControl.ShowMapGeometryItem(mapGeometryItem);
-                }
+                mapControl.ShowMapGeometryItem(mapGeometryItem);
             }
         }
 
@@ -232,15 +229,14 @@ namespace Jalterex.MapControl.MapControlWpf {
 
         private void ShowMapGeometryItem(MapGeometryItem mapGeometryItem) {
             if (mapGeometryItem.MapShape != null) {
-                if (mapGeometryItem.MapShape.Attributes.FirstOrDefault(x => String.Equals(x.Name, "Id", StringComparison.OrdinalIgnoreCase)) == null) return; ;
+                if (mapGeometryItem.MapShape.Attributes.FirstOrDefault(x => String.Equals(x.Name, "Id", StringComparison.OrdinalIgnoreCase)) == null) return;
                 var shape = VisibleItems.FirstOrDefault(x => x.Attributes.Where(a => String.Equals(a.Name, "Id", StringComparison.OrdinalIgnoreCase)).Any(a => String.Equals(a.Value.ToString(), mapGeometryItem.Id.ToString(CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)));
                 VisibleItems.Remove(shape);
 
                 VisibleItems.Add(mapGeometryItem.MapShape);
                 if (mapGeometryItem.Zoom) {
 
-                    var result = new List<MapItem>() { mapGeometryItem.MapShape };
-                    MapControl.ZoomToFit(result);
+                    MapControl.ZoomToFit(new List<MapItem> { mapGeometryItem.MapShape });
                     mapGeometryItem.Zoom = false;
                 }
             } else // remove shape from map when deleted
